@@ -8,6 +8,7 @@ using ProjectMercury;
 using ProjectMercury.Emitters;
 using ProjectMercury.Modifiers;
 using Lanralin.Engine;
+using Range = ProjectMercury.Range;
 
 namespace Lanralin.Game
 {
@@ -379,7 +380,7 @@ namespace Lanralin.Game
                 }
 
                 // Deferred Renderer
-                if (bxGame.renderManager.type == bxRendererType.Deferred)
+                if (bxGame.renderManager.type == bxRendererType.deferred)
                 {
                     bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_mtx_World"].SetValue(worldScale);
                     bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_mtx_WorldView"].SetValue(worldScale * inCamera.viewMatrix);
@@ -392,7 +393,7 @@ namespace Lanralin.Game
                     bxDeferredRenderer.fxDeferredRenderBuffers.Techniques[0].Passes[0].Apply();
                 }
                 // Forward Renderer
-                else if (bxGame.renderManager.type == bxRendererType.Forward)
+                else if (bxGame.renderManager.type == bxRendererType.forward)
                 {
                     bxForwardRenderer.fxRender.Parameters["p_mtx_World"].SetValue(worldScale);
                     bxForwardRenderer.fxRender.Parameters["p_mtx_WorldView"].SetValue(worldScale * inCamera.viewMatrix);

@@ -112,7 +112,7 @@ namespace Lanralin.Engine
             vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
 
             // Index data is 16-bit, so a model can address at most 65,536 vertices.
-            indexBuffer = new IndexBuffer(bxGame.device, typeof(short), contents.indexBuffer.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(bxGame.device, IndexElementSize.SixteenBits, contents.indexBuffer.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData<UInt16>(contents.indexBuffer);
 
             texture = new bxTexture(filename);
@@ -134,7 +134,7 @@ namespace Lanralin.Engine
             vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(contents.vertexBuffer);
             vertexShadowBuffer.SetData<VertexPosition>(contents.vertexShadowBuffer);
 
-            indexBuffer = new IndexBuffer(bxGame.device, typeof(short), contents.indexBuffer.Length, BufferUsage.WriteOnly);
+            indexBuffer = new IndexBuffer(bxGame.device, IndexElementSize.SixteenBits, contents.indexBuffer.Length, BufferUsage.WriteOnly);
             indexBuffer.SetData<UInt16>(contents.indexBuffer);
 
             texture = new bxTexture(inDiffuse, inNormal, inMaterial);
@@ -154,7 +154,7 @@ namespace Lanralin.Engine
             this.vertexBuffer.SetData<VertexPositionNormalTextureTangentBinormal>(this.contents.vertexBuffer);
             this.vertexShadowBuffer.SetData<VertexPosition>(this.contents.vertexShadowBuffer);
 
-            this.indexBuffer = new IndexBuffer(bxGame.device, typeof(short), this.contents.indexBuffer.Length, BufferUsage.WriteOnly);
+            this.indexBuffer = new IndexBuffer(bxGame.device, IndexElementSize.SixteenBits, this.contents.indexBuffer.Length, BufferUsage.WriteOnly);
             this.indexBuffer.SetData<UInt16>(this.contents.indexBuffer);
         }
 

@@ -510,12 +510,12 @@ namespace Lanralin.Game
 
                     if (bxGame.inputManager.IsNewKeyPress(Keys.Escape, null, out playerIndex))
                     {
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     if (bxGame.inputManager.IsNewButtonPress(Buttons.Back, null, out playerIndex))
                     {
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     break;
@@ -528,18 +528,18 @@ namespace Lanralin.Game
                     if (bxGame.inputManager.IsPressed(0f, 0f, 1f, 1f))
                     {
                         IsActive = false;
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     if (bxGame.inputManager.IsNewButtonPress(Buttons.Back, null, out playerIndex))
                     {
                         IsActive = false;
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     if (bxGame.inputManager.IsNewKeyPress(Keys.Escape, null, out playerIndex))
                     {
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     if (bxGame.inputManager.IsNewKeyPress(Keys.Enter, null, out playerIndex) || 
@@ -550,14 +550,14 @@ namespace Lanralin.Game
                     {
                         IsActive = false;
                         bikes[selectedBike].Stop();
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     break;
                 case 6:
                     if (bxGame.inputManager.IsNewKeyPress(Keys.Escape, null, out playerIndex))
                     {
-                        Process.Start("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424");
+                        Process.Start(new ProcessStartInfo("http://steamcommunity.com/sharedfiles/filedetails/comments/93056424") { UseShellExecute = true });
                         bxGame.core.Exit();
                     }
                     break;

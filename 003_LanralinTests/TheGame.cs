@@ -35,7 +35,15 @@ namespace Lanralin.Tests
             if (!booted)
             {
                 booted = true;
-                Execute(() => new bxGameExtension().RunOneFrame());
+                // The game runs frame by frame until the logo screen has handed over to the maze.
+                Execute(() =>
+                {
+                    bxGameExtension game = new bxGameExtension();
+                    int frames = 0;
+                    do
+                        game.RunOneFrame();
+                    while (!bxGame.screenManager.screens.ContainsKey(20) && ++frames < 600);
+                });
             }
             Execute(step);
         }
@@ -57,15 +65,10 @@ namespace Lanralin.Tests
         }
 
         /// <summary>
-        /// The driving screen, once the logo screen has handed over to it.
+        /// The driving screen, which the logo screen handed over to.
         /// </summary>
         public static screenDriving Driving()
         {
-            if (!bxGame.screenManager.screens.ContainsKey(20))
-            {
-                bxGame.deltaTime = screenTelberelLogo.logoTime + 1;
-                bxGame.screenManager.Update();
-            }
             return (screenDriving)bxGame.screenManager.screens[20];
         }
 

@@ -75,9 +75,12 @@ namespace Lanralin.Tests
                 Assert.Equal(start + bike.Forward * bike.settings.Speed * 16, bike.Position);
 
                 Frames(screen, 16, () => false, 20);
-                // A line across the path just past the start meets the trail.
+                // A line across the path just past the start meets the trail, which is one line
+                // long until a turn, so ignoring the newest line leaves nothing to meet.
                 Vector3 across = start + bike.Forward * 20;
-                Assert.True(bike.CheckCollision(new Vector2(across.X - 10, across.Z), new Vector2(across.X + 10, across.Z), 0));
+                Vector2 p1 = new Vector2(across.X - 10, across.Z), p2 = new Vector2(across.X + 10, across.Z);
+                Assert.True(bike.CheckCollision(p1, p2, 0));
+                Assert.False(bike.CheckCollision(p1, p2, 1));
             });
         }
 

@@ -26,26 +26,6 @@ namespace Lanralin.Tests
         }
 
         [Fact]
-        public void TrailCollision_IgnoresTheNewestSegments()
-        {
-            Run(() =>
-            {
-                screenDriving screen = Driving();
-                bxBike bike = Bike(screen);
-                Race(screen);
-                Vector3 start = bike.Position;
-                Frames(screen, 16, () => false, 20);
-
-                Vector3 across = start + bike.Forward * 20;
-                Vector2 p1 = new Vector2(across.X - 10, across.Z), p2 = new Vector2(across.X + 10, across.Z);
-                Assert.True(bike.CheckCollision(p1, p2, 0));
-                Assert.False(bike.CheckCollision(p1, p2, 1));
-
-                screen.Reset2();
-            });
-        }
-
-        [Fact]
         public void Turning_RightEndsOnTheRemainderAtTheExactAngle()
         {
             Run(() =>

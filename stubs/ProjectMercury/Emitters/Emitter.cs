@@ -44,7 +44,7 @@ namespace ProjectMercury.Emitters
         {
             foreach (Particle p in Particles)
             {
-                p.Age = Term > 0 ? p.Age + elapsedSeconds / Term : 1;
+                p.Age += elapsedSeconds / Term;
                 p.Position += p.Velocity * elapsedSeconds;
             }
             Particles.RemoveAll(p => p.Age >= 1);

@@ -19,7 +19,7 @@ namespace Lanralin.Engine
     public class bxParticleManager
     {
         private List<ParticleEffect> effects = new List<ParticleEffect>();
-        private QuadRenderer renderer;
+        private QuadRenderer renderer = new QuadRenderer(bxGame.device);
 
         /// <summary>
         /// Builds a new effect from particles/name.xml and keeps it. Each Emitter element takes
@@ -67,8 +67,6 @@ namespace Lanralin.Engine
         /// </summary>
         public void Render(bxFPSCamera camera)
         {
-            if (renderer == null)
-                renderer = new QuadRenderer(bxGame.device);
             foreach (ParticleEffect effect in effects)
                 renderer.RenderEffect(effect, camera.viewMatrix, camera.projectionMatrix);
         }

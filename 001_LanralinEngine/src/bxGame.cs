@@ -2,6 +2,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 #endregion
 
@@ -41,6 +42,11 @@ namespace Lanralin.Engine
         /// </summary>
         public bxRendererType rendererType;
 
+        /// <summary>
+        /// The mouse of the last frame, so a click is seen only in the frame it goes down.
+        /// </summary>
+        MouseState lastMouseState;
+
         public bxGame()
         {
             core = this;
@@ -59,8 +65,6 @@ namespace Lanralin.Engine
         {
             device = GraphicsDevice;
             spriteBatch = new SpriteBatch(device);
-            // A desktop has no touch panel, so the mouse stands in for it.
-            TouchPanel.EnableMouseTouchPoint = true;
 
             inputManager = new bxInputManager();
             screenManager = new bxScreenManager();
@@ -77,6 +81,11 @@ namespace Lanralin.Engine
             totalTime = gameTime.TotalGameTime.TotalMilliseconds;
 
             inputManager.Update();
+            // Stand-in for the touch panel, which a desktop lacks: a new left click is a touch press.
+            MouseState mouseState = Mouse.GetState();
+            if (mouseState.LeftButton == ButtonState.Pressed && lastMouseState.LeftButton == ButtonState.Released)
+                inputManager.CurrentTouchCollection = new TouchCollection(new[] { new TouchLocation(0, TouchLocationState.Pressed, new Vector2(mouseState.X, mouseState.Y)) });
+            lastMouseState = mouseState;
             screenManager.Update();
             particleManager.Update();
 

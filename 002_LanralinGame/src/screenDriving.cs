@@ -773,7 +773,7 @@ namespace Lanralin.Game
                     bxGame.spriteBatch.DrawString(sfMicrogamma44, time, v2MessagePos + Vector2.UnitY * 80 + Vector2.One * 2,
                         Color.Black, 0, sfMicrogamma44.MeasureString("00:00:000") / 2,
                         scale, SpriteEffects.None, 0);
-                    bxGame.spriteBatch.DrawString(sfMicrogamma44, "Press A or Enter to exit", v2MessagePos + Vector2.UnitY * 120 + Vector2.One * 2,
+                    bxGame.spriteBatch.DrawString(sfMicrogamma44, "Press A or Enter to return to exit", v2MessagePos + Vector2.UnitY * 120 + Vector2.One * 2,
                         Color.Black, 0, sfMicrogamma44.MeasureString("Press A or Enter to return to exit") / 2,
                         scale, SpriteEffects.None, 0);
 

@@ -22,9 +22,8 @@ namespace Lanralin.Engine
             }
             set
             {
-                // Wraps hue with %, so 370 becomes 10, but -30 stays -30, which truncates to
-                // sector 0.
-                h = value % 360.0f;
+                // Wraps hue into 0..360, so 370 becomes 10 and -30 becomes 330.
+                h = (value % 360.0f + 360.0f) % 360.0f;
                 GenerateColor();
             }
         }
@@ -59,7 +58,7 @@ namespace Lanralin.Engine
 
         public bxHSB(float inH, float inS, float inB)
         {
-            h = inH % 360.0f;
+            h = (inH % 360.0f + 360.0f) % 360.0f;
             s = inS;
             b = inB;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Lanralin.Engine;
 using Lanralin.Game;
@@ -97,6 +98,11 @@ namespace Lanralin.Tests
                 Press(screen, Keys.Left);
                 Frames(screen, 16, () => false, 10);
                 Assert.Equal(start + MathHelper.PiOver2, bike.Rotation, 5);
+                // Each corner the turn fixes in the trail wall stands on the trail's line.
+                VertexPositionNormalTexture[] trail = Field<VertexPositionNormalTexture[]>(bike, "vpntTrail");
+                Vector2[] lines = Field<Vector2[]>(bike, "v2TrailLines");
+                for (int k = 1; k < Field<int>(bike, "iTrailLines"); k++)
+                    Assert.Equal(lines[k], new Vector2(trail[2 * k].Position.X, trail[2 * k].Position.Z));
 
                 Press(screen, Keys.Left);
                 Frames(screen, 16, () => false, 1);
@@ -114,14 +120,14 @@ namespace Lanralin.Tests
                 screenDriving screen = Driving();
                 bxBike bike = Bike(screen);
                 Race(screen);
-                List<positronCameras> seen = new List<positronCameras>();
+                List<string> seen = new List<string>();
 
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < 6; i++)
                 {
                     Press(screen, Keys.C);
-                    seen.Add(bike.selectedCamera);
+                    seen.Add(positronCamera.cameras[(int)bike.selectedCamera].name);
                 }
-                Assert.Equal(new[] { positronCameras.Close, positronCameras.FirstPerson, positronCameras.TopDown, positronCameras.Far, positronCameras.Default }, seen);
+                Assert.Equal(new[] { "close", "firstperson", "topdown", "overview", "far", "default" }, seen);
 
                 bike.Collided();
                 bike.Update();
@@ -212,6 +218,17 @@ namespace Lanralin.Tests
                 Assert.Equal(Color.Blue, map[(int)level.exit.Z * w + (int)level.exit.X]);
                 Assert.Equal(1, level.iPath[(int)level.exit.X, (int)level.exit.Z]);
                 Assert.True(level.iPathStart > 1);
+
+                // Every flat triangle is a low block's top cap, and faces up.
+                VertexPositionNormalTexture[] walls = Field<VertexPositionNormalTexture[]>(level, "walls");
+                int caps = 0;
+                for (int t = 0; t < Field<int>(level, "iWallTriangles") * 3; t += 3)
+                {
+                    if (walls[t].Position.Y != walls[t + 1].Position.Y || walls[t].Position.Y != walls[t + 2].Position.Y) continue;
+                    caps++;
+                    Assert.All(new[] { walls[t], walls[t + 1], walls[t + 2] }, v => Assert.Equal(Vector3.Up, v.Normal));
+                }
+                Assert.True(caps > 0);
 
                 for (int y = 1; y < h - 1; y++)
                 {

@@ -464,8 +464,8 @@ namespace Lanralin.Game
                 vpntTrail[iTrailIndex+3] = new VertexPositionNormalTexture(
                     new Vector3(xRear, height, zRear), Vector3.Up, new Vector2(0.95f, 0));
 
-                v2Last.X = Position.X;
-                v2Last.Y = Position.Z;
+                v2Last.X = xLast;
+                v2Last.Y = zLast;
                 // The current polyline end follows the bike each frame. It is kept only when Steer
                 // raises iTrailLines.
                 v2TrailLines[iTrailLines] = new Vector2(xFront, zFront);

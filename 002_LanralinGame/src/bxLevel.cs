@@ -337,9 +337,9 @@ namespace Lanralin.Game
                             walls[meshIndex + 0] = new VertexPositionNormalTexture(new Vector3(x * gridSize, size, y * gridSize), Vector3.Up, new Vector2(tc3, tc1));
                             walls[meshIndex + 1] = new VertexPositionNormalTexture(new Vector3((x + 1) * gridSize, size, y * gridSize), Vector3.Up, new Vector2(tc4, tc1));
                             walls[meshIndex + 2] = new VertexPositionNormalTexture(new Vector3(x * gridSize, size, (y + 1) * gridSize), Vector3.Up, new Vector2(tc3, tc2));
-                            walls[meshIndex + 3] = new VertexPositionNormalTexture(new Vector3(x * gridSize, size, (y + 1) * gridSize), Vector3.Left, new Vector2(tc3, tc2));
-                            walls[meshIndex + 4] = new VertexPositionNormalTexture(new Vector3((x + 1) * gridSize, size, y * gridSize), Vector3.Left, new Vector2(tc4, tc1));
-                            walls[meshIndex + 5] = new VertexPositionNormalTexture(new Vector3((x + 1) * gridSize, size, (y + 1) * gridSize), Vector3.Left, new Vector2(tc4, tc2));
+                            walls[meshIndex + 3] = new VertexPositionNormalTexture(new Vector3(x * gridSize, size, (y + 1) * gridSize), Vector3.Up, new Vector2(tc3, tc2));
+                            walls[meshIndex + 4] = new VertexPositionNormalTexture(new Vector3((x + 1) * gridSize, size, y * gridSize), Vector3.Up, new Vector2(tc4, tc1));
+                            walls[meshIndex + 5] = new VertexPositionNormalTexture(new Vector3((x + 1) * gridSize, size, (y + 1) * gridSize), Vector3.Up, new Vector2(tc4, tc2));
 
                             meshIndex += 6;
                             iWallTriangles += 2;

@@ -31,9 +31,10 @@ namespace Lanralin.Game
         Close,
         FirstPerson,
         TopDown,
+        Overview,
         Far,
         /// <summary>
-        /// Max is 6, the count of views above it, so it stays last.
+        /// Max is 7, the count of views above it, so it stays last.
         /// </summary>
         Max
     }

@@ -25,7 +25,7 @@ namespace Lanralin.Game
             // Each rating step adds 0.05. For example, speed 0 gives 0.15, speed 1 gives 0.2 and
             // speed 3 gives 0.3.
             Speed = (0.6f + 0.2f * speed) * 0.25f;
-            Boost = (0.6f + 0.2f * speed) * 0.25f;
+            Boost = (0.6f + 0.2f * boost) * 0.25f;
             // A quarter turn is spread over 1000/30 × 2^(4 − turning). Each point less turning
             // halves the rate. For example, turning 4 gives about 0.0471 and turning 3 about
             // 0.0236.

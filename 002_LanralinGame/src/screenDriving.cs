@@ -160,9 +160,9 @@ namespace Lanralin.Game
         public void Reset()
         {
             ProjectMercury.ColourRange cr = new ProjectMercury.ColourRange();
-            cr.Red = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.R, bikes[selectedBike].hsbColor.Color.R);
-            cr.Green = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.G, bikes[selectedBike].hsbColor.Color.G);
-            cr.Blue = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.B, bikes[selectedBike].hsbColor.Color.B);
+            cr.Red = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.R / 255f, bikes[selectedBike].hsbColor.Color.R / 255f);
+            cr.Green = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.G / 255f, bikes[selectedBike].hsbColor.Color.G / 255f);
+            cr.Blue = new ProjectMercury.Range(bikes[selectedBike].hsbColor.Color.B / 255f, bikes[selectedBike].hsbColor.Color.B / 255f);
 
             for (int e = 0; e < level1.peSpiral1.Emitters.Count; e++)
             {
@@ -251,14 +251,12 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Each call makes a new instance at half volume, so overlapping voice lines can play
-        /// together.
+        /// Each call plays at half volume on an instance that is freed when it ends, so
+        /// overlapping voice lines can play together.
         /// </summary>
         void PlaySFX(SoundEffect se)
         {
-            SoundEffectInstance sfxi = se.CreateInstance();
-            sfxi.Volume = 0.5f;
-            sfxi.Play();
+            se.Play(0.5f, 0f, 0f);
         }
 
         public override void Update()
@@ -711,7 +709,7 @@ namespace Lanralin.Game
                     bxGame.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                     // The origin is measured on "00:00:000" rather than on the live string, so the
                     // clock stays fixed in place while its digits change width.
-                    bxGame.spriteBatch.DrawString(sfMicrogamma44, time, v2TimePos,
+                    bxGame.spriteBatch.DrawString(sfMicrogamma44, time, v2TimePos + Vector2.One * 2,
                         Color.Black, 0, sfMicrogamma44.MeasureString("00:00:000") / 2,
                         1, SpriteEffects.None, 0);
 

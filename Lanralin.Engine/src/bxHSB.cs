@@ -83,7 +83,7 @@ namespace Lanralin.Engine
             get
             {
                 // Returns byte-scale components 0..255, not the 0..1 range a Color's Vector3 uses.
-                return new Vector3((float)color.R, (float)color.G, (float)color.B);
+                return new Vector3(color.R, color.G, color.B);
             }
         }
 

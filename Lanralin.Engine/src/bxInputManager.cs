@@ -59,7 +59,7 @@ namespace Lanralin.Engine
             GamePadRepeats = new Dictionary<Buttons,double>[MaxInputs];
             KeyRepeats = new Dictionary<Keys, double>[MaxInputs];
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < MaxInputs; i++)
             {
                 GamePadRepeats[i] = new Dictionary<Buttons, double>();
                 KeyRepeats[i] = new Dictionary<Keys, double>();
@@ -101,7 +101,7 @@ namespace Lanralin.Engine
             {
                 TouchLocation location = CurrentTouchCollection[0];
 
-                if (location.State == Microsoft.Xna.Framework.Input.Touch.TouchLocationState.Pressed)
+                if (location.State == TouchLocationState.Pressed)
                 {
                     v2.X = CurrentTouchCollection[0].Position.X / bxGame.graphics.PreferredBackBufferWidth;
                     v2.Y = CurrentTouchCollection[0].Position.Y / bxGame.graphics.PreferredBackBufferHeight;

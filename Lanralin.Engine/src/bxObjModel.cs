@@ -185,7 +185,7 @@ namespace Lanralin.Engine
                     bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_tx_Material"].SetValue(texture.material);
                     // Tint bytes become 0..1 then are scaled by 4, so white (255,255,255) sends
                     // (4,4,4) and a mid grey of 128 sends about 2.01.
-                    bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_f3_Tint"].SetValue(new Vector3((float)tint.R / 255.0f, (float)tint.G / 255.0f, (float)tint.B / 255.0f) * 4.0f);
+                    bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_f3_Tint"].SetValue(new Vector3(tint.R / 255.0f, tint.G / 255.0f, tint.B / 255.0f) * 4.0f);
                     bxDeferredRenderer.fxDeferredRenderBuffers.Parameters["p_v3_CameraPosition"].SetValue(inCamera.Position);
                     bxDeferredRenderer.fxDeferredRenderBuffers.Techniques[0].Passes[0].Apply();
                 }
@@ -199,14 +199,14 @@ namespace Lanralin.Engine
                     bxForwardRenderer.fxRender.Parameters["p_mtx_InverseTransposeWorld"].SetValue(Matrix.Transpose(Matrix.Invert(worldMatrix)));
                     bxForwardRenderer.fxRender.Parameters["p_tx_Diffuse"].SetValue(texture.diffuse);
                     bxForwardRenderer.fxRender.Parameters["p_tx_Material"].SetValue(texture.material);
-                    bxForwardRenderer.fxRender.Parameters["p_f3_Tint"].SetValue(new Vector3((float)tint.R / 255.0f, (float)tint.G / 255.0f, (float)tint.B / 255.0f) * 4.0f);
+                    bxForwardRenderer.fxRender.Parameters["p_f3_Tint"].SetValue(new Vector3(tint.R / 255.0f, tint.G / 255.0f, tint.B / 255.0f) * 4.0f);
                     bxForwardRenderer.fxRender.Parameters["p_v3_CameraPosition"].SetValue(inCamera.Position);
                     bxForwardRenderer.fxRender.Techniques[0].Passes[0].Apply();
                 }
 
                 // Primitive count is index count / 3 for a triangle list; 36 indices draw 12
                 // triangles.
-                bxGame.device.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, contents.vertexBuffer.Length, 0, contents.indexBuffer.Length / 3);
+                bxGame.device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, contents.vertexBuffer.Length, 0, contents.indexBuffer.Length / 3);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Lanralin.Engine
 
                 // Vertex count comes from the main vertex buffer, so the shadow buffer is expected
                 // to hold the same number of vertices.
-                bxGame.device.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0, contents.vertexBuffer.Length, 0, contents.indexBuffer.Length / 3);
+                bxGame.device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, contents.vertexBuffer.Length, 0, contents.indexBuffer.Length / 3);
             }
         }
 

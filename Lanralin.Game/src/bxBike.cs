@@ -78,7 +78,7 @@ namespace Lanralin.Game
 
         public bxBike(int bike, int colour)
         {
-            settings = positronBike.Bikes[(int)bike];
+            settings = positronBike.Bikes[bike];
             float hue = positronBike.Colors[colour];
 
             hsbColor = new bxHSB(hue, 1, 1);
@@ -122,8 +122,8 @@ namespace Lanralin.Game
 
             peExplosion = bxGame.particleManager.Add("bike_crash1");
             peTrail = bxGame.particleManager.Add("bike_sparks1");
-            ((peTrail.Emitters[0].Modifiers[0] as ColourInterpolator2)).InitialColour = hsbColor.Vector3 / 255f;
-            ((peTrail.Emitters[0].Modifiers[0] as ColourInterpolator2)).FinalColour = hsbColor.Vector3 / 255f;
+            (peTrail.Emitters[0].Modifiers[0] as ColourInterpolator2).InitialColour = hsbColor.Vector3 / 255f;
+            (peTrail.Emitters[0].Modifiers[0] as ColourInterpolator2).FinalColour = hsbColor.Vector3 / 255f;
 
             cameraTargetPosition = Position - Forward + (Vector3.Up * 35.0f);
             cameraTargetPoint = Position + (Forward * 80.0f);

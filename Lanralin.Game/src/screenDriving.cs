@@ -133,7 +133,7 @@ namespace Lanralin.Game
             // The random part is 0 to 3, and with the +2 the offset from the bike colour is 2 to 5
             // (mod 7). For example, colour 5 with a roll of 3 gives (5 + 3 + 2) % 7 = 3. The grid
             // style therefore never equals selectedBikeColor % 7.
-            int gridStyle = (selectedBikeColor + (int)((bxGame.random.NextFloat() * 3.9f)) + 2) % 7;
+            int gridStyle = (selectedBikeColor + (int)(bxGame.random.NextFloat() * 3.9f) + 2) % 7;
             level1.Reset(gridStyle);
 
             int jumpPosition = 0;
@@ -177,7 +177,7 @@ namespace Lanralin.Game
            
 
             level1.SetGroundHue(positronBike.Colors[selectedBikeColor]);
-            int gridStyle = (selectedBikeColor + (int)((bxGame.random.NextFloat() * 3.9f)) + 2) % 7;
+            int gridStyle = (selectedBikeColor + (int)(bxGame.random.NextFloat() * 3.9f) + 2) % 7;
 
             int jumpPosition = 0;
             bikes[selectedBike].Position = level1.startPositions[jumpPosition].Position;
@@ -289,7 +289,7 @@ namespace Lanralin.Game
                     // camera height 50 + 500 cos t is 50 at 0 ms, 550 at 4000 ms and back to 50 at
                     // 8000 ms. For example, at 2000 ms t is -pi/4, f is about 0.15 and the height
                     // is about 404.
-                    float t = 0.0003926991f * fTimer - 1.5707964f;
+                    float t = 0.0003926991f * fTimer - MathHelper.PiOver2;
                     float f = ((float)Math.Sin(t) + 1) / 2;
                     Vector3 v3CameraPosition = level1.exitPosition + Vector3.Up * (50 + 500 * (float)Math.Cos(t));
                     System.Console.WriteLine(level1.exitPosition + " -> " + v3CameraPosition);
@@ -314,7 +314,7 @@ namespace Lanralin.Game
                     // Rotating the camera-to-bike offset by a quarter turn about Y gives a
                     // sideways direction. Pushing the sweep 1.5 grid cells along it keeps the view
                     // from looking straight down along the vertical path.
-                    Vector3 v3SideVector = Vector3.Transform(v3CameraPosition - bikes[selectedBike].Position, Matrix.CreateRotationY(1.5707964f));
+                    Vector3 v3SideVector = Vector3.Transform(v3CameraPosition - bikes[selectedBike].Position, Matrix.CreateRotationY(MathHelper.PiOver2));
                     v3SideVector.Normalize();
                     v3CameraPosition += v3SideVector * level1.gridSize * 1.5f;
 
@@ -338,11 +338,11 @@ namespace Lanralin.Game
                         // The min values are the level colours at iPathStart and the max values
                         // are those at iPathMax - 1. The ground starts at the max values and fades
                         // linearly to the min values by 8000 ms. At 4000 ms it sits halfway.
-                        float minB = (level1.fMaxB / (float)level1.iPathMax) * (level1.iPathMax - level1.iPathStart) + level1.fMinB;
-                        float minS = (level1.fMaxS / (float)level1.iPathMax) * (level1.iPathMax - level1.iPathStart) + level1.fMinS;
+                        float minB = (level1.fMaxB / level1.iPathMax) * (level1.iPathMax - level1.iPathStart) + level1.fMinB;
+                        float minS = (level1.fMaxS / level1.iPathMax) * (level1.iPathMax - level1.iPathStart) + level1.fMinS;
 
-                        float maxB = (level1.fMaxB / (float)level1.iPathMax) * (level1.iPathMax - 1) + level1.fMinB;
-                        float maxS = (level1.fMaxS / (float)level1.iPathMax) * (level1.iPathMax - 1) + level1.fMinS;
+                        float maxB = (level1.fMaxB / level1.iPathMax) * (level1.iPathMax - 1) + level1.fMinB;
+                        float maxS = (level1.fMaxS / level1.iPathMax) * (level1.iPathMax - 1) + level1.fMinS;
 
                         level1.hsbColor.B = minB + (maxB - minB) / 8000 * (8000 - fTimer);
                         level1.hsbColor.S = minS + (maxS - minS) / 8000 * (8000 - fTimer);

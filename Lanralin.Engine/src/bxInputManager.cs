@@ -45,7 +45,6 @@ namespace Lanralin.Engine
         public GestureSample Gesture;
         public List<Rectangle> touchRectangles = new List<Rectangle>();
 
-        Point point = new Point();
         Vector2 v2 = new Vector2();
 
         public bxInputManager()

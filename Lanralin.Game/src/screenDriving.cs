@@ -177,7 +177,6 @@ namespace Lanralin.Game
            
 
             level1.SetGroundHue(positronBike.Colors[selectedBikeColor]);
-            int gridStyle = (selectedBikeColor + (int)(bxGame.random.NextFloat() * 3.9f) + 2) % 7;
 
             int jumpPosition = 0;
             bikes[selectedBike].Position = level1.startPositions[jumpPosition].Position;
@@ -299,10 +298,6 @@ namespace Lanralin.Game
                     // look target slides from the exit to the bike over 6000 ms, so it reaches the
                     // bike exactly when the sweep ends at 8000 ms.
                     if (fTimer < 2000)
-                    {
-                        v3TargetPosition = level1.exitPosition;
-                    }
-                    else if (fTimer < 2000)
                     {
                         v3TargetPosition = level1.exitPosition;
                     }
@@ -619,7 +614,6 @@ namespace Lanralin.Game
                         // within its 1000 ms window.
                         alpha = 1 - ((fTimer - 10000) / 1000);
                         scale = 5 * alpha;
-                        int yPos = bxGame.device.PresentationParameters.BackBufferHeight / 2;
 
                         Color col;
 
@@ -635,7 +629,6 @@ namespace Lanralin.Game
 
                         alpha = 1 - ((fTimer - 12000) / 1000);
                         scale = 5 * alpha;
-                        int yPos = bxGame.device.PresentationParameters.BackBufferHeight / 2;
 
                         Color col;
 
@@ -652,7 +645,6 @@ namespace Lanralin.Game
 
                         alpha = 1 - ((fTimer - 14000) / 1000);
                         scale = 5 * alpha;
-                        int yPos = bxGame.device.PresentationParameters.BackBufferHeight / 2;
 
                         Color col;
 

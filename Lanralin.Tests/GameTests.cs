@@ -17,7 +17,7 @@ namespace Lanralin.Tests
     {
         public void Dispose()
         {
-            Run(() => Driving().Reset2());
+            Run(() => Driving().StartRun());
         }
 
         [Fact]
@@ -129,7 +129,7 @@ namespace Lanralin.Tests
                 }
                 Assert.Equal(new[] { "close", "firstperson", "topdown", "overview", "far", "default" }, seen);
 
-                bike.Collided();
+                bike.CollidedWithTrail();
                 bike.Update();
                 Assert.Equal(positronCameras.Crashed, bike.currentCamera);
             });

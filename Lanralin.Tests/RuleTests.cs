@@ -42,7 +42,7 @@ namespace Lanralin.Tests
                 Frames(screen, 50, () => false, 3);
                 Assert.Equal(start - MathHelper.PiOver2, bike.Rotation, 5);
 
-                screen.Reset2();
+                screen.StartRun();
             });
         }
     }

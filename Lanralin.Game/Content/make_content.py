@@ -32,7 +32,7 @@ def tex_data(w, h, rgba):  # Texture2DReader: format Color(0), w, h, 1 level, si
 def texture(name, w, h, rgba):
     xnb(name, [TEX], u7(1) + tex_data(w, h, rgba))
 
-# ---- 1. maze maps: one pixel per cell, x = column, y = row (bikes at rotation 0 drive down) ----
+# ---- maze maps: one pixel per cell, x = column, y = row (bikes at rotation 0 drive down) ----
 COLORS = {'#': (128, 0, 0), 'b': (255, 0, 0), '.': (0, 0, 0), 'S': (0, 255, 0),
           'E': (0, 0, 255), 'Y': (255, 255, 0), 'W': (255, 255, 255)}
 MAZES = {
@@ -100,7 +100,7 @@ for kind, rows in MAZES.items():
     texture('levels/maze/%s/1' % kind, w, h,
             b''.join(bytes(COLORS[c] + (255,)) for r in rows for c in r))
 
-# ---- 2. sprite font (SpriteFontReader layout), premultiplied white glyphs ----
+# ---- sprite font (SpriteFontReader layout), premultiplied white glyphs ----
 def font(name, ttf='/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf', size=44, tw=512):
     f = ImageFont.truetype(ttf, size)
     asc, desc = f.getmetrics()
@@ -139,7 +139,7 @@ def font(name, ttf='/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf', size=
 
 font('fonts/microgammad_44')
 
-# ---- 3. blank 4x4 opaque white textures ----
+# ---- blank 4x4 opaque white textures ----
 for n in ['textures/common/buttons_white', 'textures/gamelogo/positron', 'textures/gamelogo/telberel',
           'textures/bikes/trail', 'models/bikes/bike', 'models/bikes/bike_hires',
           'textures/levels/walls_hires', 'textures/levels/walls', 'textures/levels/grid_hires',
@@ -147,7 +147,7 @@ for n in ['textures/common/buttons_white', 'textures/gamelogo/positron', 'textur
           'models/bikes/wheel_5_high_normal', 'models/bikes/wheel_5_high_material']:
     texture(n, 4, 4, b'\xff' * 64)
 
-# ---- 4. silent sounds: 0.1 s PCM mono 16-bit 22050 Hz ----
+# ---- silent sounds: 0.1 s PCM mono 16-bit 22050 Hz ----
 def sound(name, rate=22050, ms=100):
     n = rate * ms // 1000
     fmt = struct.pack('<HHIIHHH', 1, 1, rate, rate * 2, 2, 16, 0)  # WAVEFORMATEX
@@ -161,7 +161,7 @@ for n in (['audio/sfx/SFX_BikeDriving_Loop', 'audio/sfx/SFX_BikeTurning', 'audio
           + [V + 'countdown/' + w for w in ('3', '2', '1', 'Go')]):
     sound(n)
 
-# ---- 5. box models for bxObjModelContentsReader ----
+# ---- box models for bxObjModelContentsReader ----
 def box(name, lo, hi):
     c = [(a + b) / 2 for a, b in zip(lo, hi)]
     hs = [(b - a) / 2 for a, b in zip(lo, hi)]

@@ -225,7 +225,7 @@ namespace Lanralin.Game
         /// Trail crash. The camera restarts its blend from where it stands now toward the Crashed
         /// preset, starting almost from zero (mult 0.00025).
         /// </summary>
-        public void Collided()
+        public void CollidedWithTrail()
         {
             collided = true;
             collisionScale = 1;
@@ -243,9 +243,9 @@ namespace Lanralin.Game
         }
 
         /// <summary>
-        /// Same as Collided, but plays the wall crash sound.
+        /// Same as CollidedWithTrail, but plays the wall crash sound.
         /// </summary>
-        public void Collided2()
+        public void CollidedWithWall()
         {
             collided = true;
             collisionScale = 1;

@@ -110,7 +110,7 @@ namespace Lanralin.Game
         /// restyles the grid and puts the chosen bike at start position 0. Bikes that were not
         /// selected are hidden and lose their trails.
         /// </summary>
-        public void Reset2()
+        public void StartRun()
         {
             level1.startScale = 0;
             SwitchState(1);
@@ -384,7 +384,7 @@ namespace Lanralin.Game
                         }
 
                         // The race time counts only in state 2 and keeps running through crash
-                        // animations and resets. It is zeroed only by Reset2.
+                        // animations and resets. It is zeroed only by StartRun.
                         ms += bxGame.deltaTime;
 
                         if (bikes[selectedBike].driving == true)
@@ -428,13 +428,12 @@ namespace Lanralin.Game
             Vector3 rightTrace = bikes[selectedBike].Position + (bikes[selectedBike].Forward * -13.59f - bikes[selectedBike].Left * 2.75f);
 
             // The bike's own trail is tested first. Level walls are tested only when the trail
-            // gives no hit, so one crash never triggers both reactions. Trail hits use Collided
-            // and wall hits use Collided2.
+            // gives no hit, so one crash never triggers both reactions.
             bool collision = bikes[selectedBike].CheckCollision(new Vector2(leftTrace.X, leftTrace.Z), new Vector2(rightTrace.X, rightTrace.Z), 3);
             if (collision)
             {
                 bikes[selectedBike].driving = false;
-                bikes[selectedBike].Collided();
+                bikes[selectedBike].CollidedWithTrail();
                 // NextFloat() * 5 truncated picks one of the five reset voice lines, index 0 to 4,
                 // as long as NextFloat stays below 1.
                 int vox = (int)(bxGame.random.NextFloat() * 5);
@@ -446,7 +445,7 @@ namespace Lanralin.Game
                 if (collision)
                 {
                     bikes[selectedBike].driving = false;
-                    bikes[selectedBike].Collided2();
+                    bikes[selectedBike].CollidedWithWall();
                     int vox = (int)(bxGame.random.NextFloat() * 5);
                     PlaySFX(sfxReset[vox]);
                 }

@@ -39,7 +39,7 @@ namespace Lanralin.Game
                 screenDriving driving = new screenDriving();
                 bxGame.screenManager.Add(driving, 20, null);
                 driving.LoadLevel(gameMode.Maze, 0, 1);
-                driving.Reset2();
+                driving.StartRun();
                 driving.Activate();
 
                 isActive = false;
